@@ -47,6 +47,9 @@ namespace SolleFen
             { "btnConvert", new Dictionary<string, string> { { "en", "Convert to GC" }, { "ru", "Конвертировать в GC" }, { "zh", "转换为GC" } }},
             { "btnCancel", new Dictionary<string, string> { { "en", "Cancel" }, { "ru", "Отмена" }, { "zh", "取消" } }},
             { "lblStatus", new Dictionary<string, string> { { "en", "Ready" }, { "ru", "Готово" }, { "zh", "就绪" } }},
+            { "msgNoInput", new Dictionary<string, string> { { "en", "Select an input video file." }, { "ru", "Выберите входной видеофайл." }, { "zh", "请选择输入视频文件。" } }},
+            { "statusDone", new Dictionary<string, string> { { "en", "Done:" }, { "ru", "Завершено:" }, { "zh", "完成：" } }},
+            { "statusError", new Dictionary<string, string> { { "en", "Error:" }, { "ru", "Ошибка:" }, { "zh", "错误：" } }},
 
             { "lblCodec", new Dictionary<string, string> {
                 {"en", "Codec:"}, {"ru", "Кодек:"}, {"zh", "编解码器:"}, {"de", "Codec:"}, {"es", "Códec:"}, {"fr", "Codec :"}, {"ja", "コーデック:"}, {"ko", "코덱:"}, {"pt", "Codec:"}, {"tr", "Codec:"}
