@@ -118,14 +118,14 @@ namespace SolleFen.Tests
         }
 
         [Theory]
-        [InlineData(1, true, "baseline", "hevc,Main 10,1280,720")]
-        [InlineData(0, false, "baseline", "h264,Constrained Baseline,1280,720")]
-        public void CodecAndProfileReachTheOutput(int codec, bool altProfile, string profile, string probe)
+        [InlineData(1, true, "hevc,Main 10,1280,720")]
+        [InlineData(0, false, "h264,Constrained Baseline,1280,720")]
+        public void CodecAndProfileReachTheOutput(int codec, bool altProfile, string probe)
         {
             Open(true);
             Find<ComboBox>("cmbCodec").SelectedIndex = codec;
             Find<ComboBox>("cmbPreset").SelectedItem = "ultrafast";
-            Find<ComboBox>("cmbProfile").SelectedItem = profile;
+            Find<ComboBox>("cmbProfile").SelectedItem = "baseline";
             Find<CheckBox>("chkAltProfile").Checked = altProfile;
             Assert.Equal(codec == 0, Find<ComboBox>("cmbProfile").Enabled);
             Assert.StartsWith(probe + "\n", Probe(Convert(MakeVideo())));
